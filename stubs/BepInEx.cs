@@ -1,4 +1,4 @@
-// Stand-in for BepInEx (BepInEx, BepInEx.Configuration): only the members that the plug-in, the example and the tests call.
+// Stand-in for BepInEx.
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
@@ -7,7 +7,6 @@ using UnityEngine;
 
 namespace BepInEx
 {
-	[AttributeUsage(AttributeTargets.Class)]
 	public class BepInPlugin(string GUID, string Name, string Version) : Attribute
 	{
 		public string GUID { get; } = GUID;
@@ -15,10 +14,7 @@ namespace BepInEx
 
 	public abstract class BaseUnityPlugin : MonoBehaviour
 	{
-		protected BaseUnityPlugin()
-		{
-			Config = new ConfigFile(Path.Combine(Paths.ConfigPath, GetType().GetCustomAttribute<BepInPlugin>().GUID + ".cfg"), false);
-		}
+		protected BaseUnityPlugin() => Config = new(Path.Combine(Paths.ConfigPath, GetType().GetCustomAttribute<BepInPlugin>().GUID + ".cfg"));
 
 		public ConfigFile Config { get; }
 	}
@@ -43,7 +39,7 @@ namespace BepInEx
 
 namespace BepInEx.Configuration
 {
-	public class ConfigFile(string configPath, bool saveOnInit)
+	public class ConfigFile(string configPath)
 	{
 		private readonly List<ConfigEntryBase> entries = new();
 
@@ -53,15 +49,13 @@ namespace BepInEx.Configuration
 
 		public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
 		{
-			ConfigEntry<T> entry = new(this, new ConfigDefinition(section, key), defaultValue, configDescription);
+			ConfigEntry<T> entry = new(this, new(section, key), defaultValue, configDescription);
 			entries.Add(entry);
+			Reload();
 			Dictionary<ConfigDefinition, string> values = Read();
-			if (values.TryGetValue(entry.Definition, out string value))
-				entry.SetSerializedValue(value);
 			values[entry.Definition] = entry.GetSerializedValue();
-			Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-			File.WriteAllLines(ConfigFilePath, values.GroupBy(v => v.Key.Section)
-				.SelectMany(s => s.Select(v => $"{v.Key.Key} = {v.Value}").Prepend($"[{s.Key}]")));
+			Directory.CreateDirectory(Paths.ConfigPath);
+			File.WriteAllLines(ConfigFilePath, values.Select(v => $"[{v.Key.Section}]\n{v.Key.Key} = {v.Value}"));
 			return entry;
 		}
 
@@ -81,9 +75,9 @@ namespace BepInEx.Configuration
 			{
 				string[] pair = line.Split(['='], 2);
 				if (line.StartsWith("["))
-					section = line.Trim('[', ']', ' ');
+					section = line.Trim('[', ']');
 				else if (pair.Length == 2)
-					values[new ConfigDefinition(section, pair[0].Trim())] = pair[1].Trim();
+					values[new(section, pair[0].Trim())] = pair[1].Trim();
 			}
 			return values;
 		}
@@ -91,20 +85,31 @@ namespace BepInEx.Configuration
 		internal void OnSettingChanged() => SettingChanged?.Invoke(this, EventArgs.Empty);
 	}
 
-	public record ConfigDefinition(string Section, string Key);
+	public record struct ConfigDefinition(string Section, string Key);
 
 	public class ConfigDescription(string description)
 	{
 		public object[] Tags { get; } = [];
 	}
 
-	public abstract class ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, ConfigDescription description)
+	public abstract class ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType, ConfigDescription description, object boxedValue)
 	{
 		public ConfigFile ConfigFile { get; } = configFile;
 		public ConfigDefinition Definition { get; } = definition;
 		public Type SettingType { get; } = settingType;
 		public ConfigDescription Description { get; } = description;
-		public abstract object BoxedValue { get; set; }
+
+		public object BoxedValue
+		{
+			get => boxedValue;
+			set
+			{
+				if (Equals(boxedValue, value))
+					return;
+				boxedValue = value;
+				ConfigFile.OnSettingChanged();
+			}
+		}
 
 		public string GetSerializedValue() => TomlTypeConverter.ConvertToString(BoxedValue, SettingType);
 
@@ -112,26 +117,12 @@ namespace BepInEx.Configuration
 	}
 
 	public sealed class ConfigEntry<T>(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description)
-		: ConfigEntryBase(configFile, definition, typeof(T), description)
+		: ConfigEntryBase(configFile, definition, typeof(T), description, defaultValue!)
 	{
-		private T typedValue = defaultValue;
-
 		public T Value
 		{
-			get => typedValue;
-			set
-			{
-				if (Equals(typedValue, value))
-					return;
-				typedValue = value;
-				ConfigFile.OnSettingChanged();
-			}
-		}
-
-		public override object BoxedValue
-		{
-			get => Value!;
-			set => Value = (T)value;
+			get => (T)BoxedValue;
+			set => BoxedValue = value!;
 		}
 	}
 
@@ -140,12 +131,5 @@ namespace BepInEx.Configuration
 		public static string ConvertToString(object value, Type valueType) => Convert.ToString(value, CultureInfo.InvariantCulture);
 
 		public static object ConvertToValue(string value, Type valueType) => Convert.ChangeType(value, valueType, CultureInfo.InvariantCulture);
-	}
-}
-
-namespace System.Runtime.CompilerServices
-{
-	internal static class IsExternalInit
-	{
 	}
 }

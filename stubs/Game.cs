@@ -1,11 +1,11 @@
-// Stand-in for the game's own classes: only the members that the plug-in, the example and the tests call.
+// Stand-in for the game's own classes.
 using UnityEngine;
 
 public record struct ZDOID(long UserID, uint ID);
 
 public class ZDO
 {
-	private readonly Dictionary<string, object> values = new();
+	private readonly Dictionary<string, long> values = new();
 
 	public ZDOID m_uid;
 	public Vector3 m_position;
@@ -14,16 +14,16 @@ public class ZDO
 
 	public void Set(string name, long value) => values[name] = value;
 
-	public int GetInt(string name, int defaultValue = 0) => values.TryGetValue(name, out object value) ? (int)value : defaultValue;
+	public int GetInt(string name, int defaultValue = 0) => (int)GetLong(name, defaultValue);
 
-	public long GetLong(string name, long defaultValue = 0) => values.TryGetValue(name, out object value) ? (long)value : defaultValue;
+	public long GetLong(string name, long defaultValue = 0) => values.TryGetValue(name, out long value) ? value : defaultValue;
 }
 
 public class ZDOMan
 {
 	private readonly Dictionary<ZDOID, ZDO> objectsByID = new();
 
-	public static ZDOMan instance { get; } = new();
+	public static ZDOMan instance = new();
 
 	public ZDO CreateNewZDO(Vector3 position, int prefabHash)
 	{
@@ -42,7 +42,7 @@ public class ZoneSystem
 {
 	public readonly Dictionary<int, ZoneLocation> m_locationsByHash = new();
 
-	public static ZoneSystem instance { get; } = new();
+	public static ZoneSystem instance = new();
 
 	public ZoneLocation GetLocation(int hash) => m_locationsByHash.TryGetValue(hash, out ZoneLocation location) ? location : null!;
 
@@ -63,22 +63,18 @@ public class ZNetScene
 
 public class ZNetView : MonoBehaviour
 {
-	private readonly Dictionary<string, Action<long, object[]>> functions = new();
+	private readonly Dictionary<string, Delegate> functions = new();
 	private ZDO zdo = null!;
 
 	public static ZDO m_initZDO = null!;
 
-	private void Awake()
-	{
-		zdo = m_initZDO;
-		ZNetScene.instance.m_instances[zdo] = this;
-	}
+	private void Awake() => ZNetScene.instance.m_instances[zdo = m_initZDO] = this;
 
 	public ZDO GetZDO() => zdo;
 
-	public void Register<T>(string name, Action<long, T> f) => functions[name] = (sender, parameters) => f(sender, (T)parameters[0]);
+	public void Register<T>(string name, Action<long, T> f) => functions[name] = f;
 
-	public void InvokeRPC(string method, params object[] parameters) => functions[method](0, parameters);
+	public void InvokeRPC(string method, params object[] parameters) => functions[method].DynamicInvoke([0L, .. parameters]);
 }
 
 public class LocationProxy : MonoBehaviour
@@ -119,7 +115,66 @@ public class MessageHud
 
 public class Localization
 {
-	public static Localization instance { get; } = new();
+	public static Localization instance = new();
 
 	public string Localize(string text) => text;
+}
+
+public class ZNet
+{
+	public bool m_isServer;
+
+	public static ZNet instance = new();
+
+	public bool IsServer() => m_isServer;
+
+	public void OnNewConnection(ZNetPeer peer)
+	{
+	}
+}
+
+public class ZNetPeer(Stream stream)
+{
+	public ZRpc m_rpc = new(stream);
+}
+
+public class ZRpc(Stream stream)
+{
+	private readonly Dictionary<string, Delegate> functions = new();
+
+	public void Register<T>(string name, Action<ZRpc, T> f) => functions[name] = f;
+
+	public void Invoke(string method, params object[] parameters)
+	{
+		BinaryWriter writer = new(stream);
+		byte[] data = ((ZPackage)parameters[0]).GetArray();
+		writer.Write(method);
+		writer.Write(data.Length);
+		writer.Write(data);
+	}
+
+	public void Update()
+	{
+		BinaryReader reader = new(stream);
+		functions[reader.ReadString()].DynamicInvoke(this, new ZPackage(reader.ReadBytes(reader.ReadInt32())));
+	}
+}
+
+public class ZPackage
+{
+	private readonly MemoryStream stream;
+
+	public ZPackage() => stream = new MemoryStream();
+
+	public ZPackage(byte[] data) => stream = new MemoryStream(data);
+
+	public void Write(string data) => new BinaryWriter(stream).Write(data);
+
+	public void Write(int data) => new BinaryWriter(stream).Write(data);
+
+	public string ReadString() => new BinaryReader(stream).ReadString();
+
+	public int ReadInt() => new BinaryReader(stream).ReadInt32();
+
+	public byte[] GetArray() => stream.ToArray();
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine: only the members that the plug-in, the example and the tests call.
+// Stand-in for Unity's UnityEngine.
 using System.Reflection;
 
 namespace UnityEngine;
@@ -7,8 +7,7 @@ public struct Vector3(float x, float y, float z)
 {
 	public float x = x, y = y, z = z;
 
-	public static float Distance(Vector3 a, Vector3 b) =>
-		(float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
+	public static float Distance(Vector3 a, Vector3 b) => (float)Math.Sqrt(Math.Pow(a.x - b.x, 2) + Math.Pow(a.y - b.y, 2) + Math.Pow(a.z - b.z, 2));
 }
 
 public class Object
@@ -37,10 +36,7 @@ public sealed class GameObject : Object
 {
 	private readonly List<Component> components = new();
 
-	public GameObject(string name)
-	{
-		this.name = name;
-	}
+	public GameObject(string name) => this.name = name;
 
 	public Transform transform { get; } = new();
 
