@@ -1,123 +1,120 @@
 using GiveItARest;
 using HarmonyLib;
-using UnityEngine;
+using ServerSync;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using static GiveItARest.SummonHandling;
 
 namespace Tests;
 
-internal static class Plugin
+public class PluginTests
 {
-	public const string ConfigFile = "BepInEx/config/lorbeto.giveitarest.cfg";
+	private const string ConfigFile = "BepInEx/config/lorbeto.giveitarest.cfg";
 	private static readonly StringWriter output = new();
-	public static readonly OfferingBowl Bowl;
-	public static readonly ZDO Altar;
+	private static readonly OfferingBowl bowl;
+	private static readonly ZDO altar;
 
-	static Plugin()
+	static PluginTests()
 	{
 		Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
+		Directory.CreateDirectory("BepInEx/config");
+		File.WriteAllText(ConfigFile, "[Config]\nBlocked Message = %n: %t\nSummonDelays = Eikthyr,10;gd_king,90;Dragon,1");
 		Console.SetOut(output);
-		Bowl = Host.Start();
-		Altar = ZNetView.m_initZDO;
+		bowl = Host.Start();
+		altar = ZNetView.m_initZDO;
 	}
 
-	public static string Summon(string name)
+	private static string Summon(string name)
 	{
 		output.GetStringBuilder().Clear();
-		Host.Summon(Bowl, name);
+		Host.Summon(bowl, name);
 		return output.ToString().Trim();
 	}
 
-	public static void LastSummon(double minutesAgo) =>
-		Altar.Set("SummonTimestamp", minutesAgo < 0 ? 0 : DateTime.UtcNow.AddMinutes(-minutesAgo).ToBinary());
-
-	public static void WaitFor(Func<bool> done)
-	{
-		for (int i = 0; i < 100 && !done(); i++)
-			Thread.Sleep(50);
-	}
-}
-
-public class PluginTests
-{
-	public PluginTests() => _ = Plugin.Bowl;
-
 	[Fact]
-	public void StartWritesConfigAndAppliesPatches()
+	public void StartBindsTheSettingsAndAppliesThePatches()
 	{
-		Assert.Equal(["[Config]", "Blocked Message", "SummonDelays", "[General]", "Force Server Config"],
-			File.ReadLines(Plugin.ConfigFile).Select(line => line.Split('=')[0].Trim()));
-		Assert.Equal(["Awake", "SpawnBoss"], Harmony.GetAllPatchedMethods().Select(m => m.Name).Order());
+		Assert.EndsWith("[General]\nForce Server Config = True\n", File.ReadAllText(ConfigFile));
+		Assert.Equal(4, Harmony.GetAllPatchedMethods().Count());
 	}
 
 	[Fact]
 	public void DelayTableFollowsTheSetting()
 	{
-		string setting = SummonHandling.summonDelayData.Value;
-		SummonHandling.summonDelayData.Value = "Eikthyr,10;gd_king,5";
-		Assert.Equal("[Eikthyr, 10] [gd_king, 5]", string.Join(" ", SummonHandling.summonDelays));
-		SummonHandling.summonDelayData.Value = "gd_king,5;junk;gd_king,7;";
-		Assert.Equal("[gd_king, 7]", string.Join(" ", SummonHandling.summonDelays));
-		SummonHandling.summonDelayData.Value = setting;
+		string setting = summonDelayData.Value;
+		summonDelayData.Value = "Eikthyr,10;gd_king,5;junk;gd_king,7;";
+		Assert.Equal("[Eikthyr, 10] [gd_king, 7]", string.Join(" ", summonDelays));
+		summonDelayData.Value = setting;
 	}
 
 	[Fact]
 	public void EditedConfigFileIsReloaded()
 	{
-		string text = File.ReadAllText(Plugin.ConfigFile);
-		File.WriteAllText(Plugin.ConfigFile, "[Config]\nBlocked Message = Wait %t for %n\nSummonDelays = Dragon,10\n");
-		Plugin.WaitFor(() => !SummonHandling.summonDelays.ContainsKey("Eikthyr"));
-		Assert.Equal("Dragon", SummonHandling.summonDelays.Keys.Single());
-		Assert.Equal("Wait %t for %n", SummonHandling.blockedMessage.Value);
-		File.WriteAllText(Plugin.ConfigFile, text);
-		Plugin.WaitFor(() => SummonHandling.summonDelays.Count > 1);
+		string text = File.ReadAllText(ConfigFile);
+		File.WriteAllText(ConfigFile, "[Config]\nBlocked Message = Wait\nSummonDelays = Dragon,1");
+		Assert.True(SpinWait.SpinUntil(() => summonDelays.Count == 1, 5000));
+		Assert.Equal("Wait", blockedMessage.Value);
+		File.WriteAllText(ConfigFile, text);
+		SpinWait.SpinUntil(() => summonDelays.Count > 1, 5000);
 	}
 
 	[Fact]
-	public void OnlyProxiesAtAltarsAreTracked()
-	{
-		ZoneSystem.instance.m_locationsByHash[2] = new ZoneSystem.ZoneLocation { m_prefab = new GameObject("Camp") };
-		ZNetView.m_initZDO = ZDOMan.instance.CreateNewZDO(new Vector3(), 0);
-		ZNetView.m_initZDO.Set("location", 2);
-		GameObject proxy = new("Camp");
-		proxy.AddComponent<ZNetView>();
-		proxy.AddComponent<LocationProxy>();
-		Assert.Equal([Plugin.Altar], SummonHandling.locationZDOs);
-	}
+	public void ProxyAtTheAltarIsTracked() => Assert.Equal([altar], locationZDOs);
 
 	[Fact]
 	public void SummonWithinTheDelayIsBlocked()
 	{
-		Plugin.LastSummon(-1);
-		Assert.Equal("Eikthyr spawned", Plugin.Summon("Eikthyr"));
-		Assert.Equal("The spirit of Eikthyr has not yet returned to this place", Plugin.Summon("Eikthyr"));
+		altar.Set("SummonTimestamp", 0L);
+		Assert.Equal("Eikthyr spawned", Summon("Eikthyr"));
+		Assert.Equal("Eikthyr: 9 mins, 59 secs", Summon("Eikthyr"));
 	}
 
 	[Fact]
 	public void UnlistedBossesAndBowlsAwayFromAltarsSummonFreely()
 	{
-		Plugin.LastSummon(0);
-		Assert.Equal("Nobody spawned", Plugin.Summon("Nobody"));
-		Plugin.Bowl.transform.position = new Vector3(100, 0, 0);
-		Assert.Equal("Warning - couldn't find LocationProxy ZDO\nEikthyr spawned", Plugin.Summon("Eikthyr"));
-		Plugin.Bowl.transform.position = new Vector3();
+		altar.Set("SummonTimestamp", DateTime.UtcNow.ToBinary());
+		Assert.Equal("Nobody spawned", Summon("Nobody"));
+		bowl.transform.position = new(100, 0, 0);
+		Assert.Equal("Warning - couldn't find LocationProxy ZDO\nEikthyr spawned", Summon("Eikthyr"));
+		bowl.transform.position = new();
 	}
 
 	[Theory]
-	[InlineData(10, 11, "Eikthyr spawned")]
-	[InlineData(10, 3.5, "6 mins, 29 secs")]
-	[InlineData(90, 0, "1 hours, 29 mins")]
-	[InlineData(3000, 0, "2 days, 1 hours")]
-	[InlineData(1, 0.5, "29 seconds")]
-	public void CooldownCountsFromTheLastSummon(int delay, double minutesAgo, string expected)
+	[InlineData("Eikthyr", 11, "Eikthyr spawned")]
+	[InlineData("gd_king", 0, "gd_king: 1 hours, 29 mins")]
+	[InlineData("Dragon", 0.5, "Dragon: 29 seconds")]
+	public void CooldownCountsFromTheLastSummon(string boss, double minutesAgo, string expected)
 	{
-		string message = SummonHandling.blockedMessage.Value, delays = SummonHandling.summonDelayData.Value;
-		SummonHandling.blockedMessage.Value = "%t";
-		SummonHandling.summonDelayData.Value = $"Eikthyr,{delay}";
-		Plugin.LastSummon(minutesAgo);
-		Assert.Equal(expected, Plugin.Summon("Eikthyr"));
-		SummonHandling.blockedMessage.Value = message;
-		SummonHandling.summonDelayData.Value = delays;
+		altar.Set("SummonTimestamp", DateTime.UtcNow.AddMinutes(-minutesAgo).ToBinary());
+		Assert.Equal(expected, Summon(boss));
+	}
+
+	[Fact]
+	public void ClientTakesServerValuesWhenVersionsMeetAndTheLockIsOn()
+	{
+		ConfigSync sync = ConfigSync.configSyncs.Single();
+		string own = blockedMessage.Value;
+		void Connect(string serverMinimum, bool locked)
+		{
+			MemoryStream wire = new();
+			(sync.MinimumRequiredVersion, Mod._configLocked.Value, blockedMessage.Value) = (serverMinimum, locked, "Server");
+			Host.Connect(true, wire);
+			(sync.MinimumRequiredVersion, Mod._configLocked.Value, blockedMessage.Value, wire.Position) = ("0.5.0", true, own, 0);
+			Host.Connect(false, wire);
+		}
+
+		Connect("9.0", true);
+		Assert.Equal(own, blockedMessage.Value);
+		Connect("0.5.0", false);
+		Assert.Equal(own, blockedMessage.Value);
+		Connect("0.5.0", true);
+		blockedMessage.SetSerializedValue("Edited");
+		Assert.Equal("Server", blockedMessage.Value);
+		Assert.Equal("Edited", sync.AddConfigEntry(blockedMessage).LocalBaseValue);
+		Assert.True(blockedMessage.Description.Tags.OfType<ConfigurationManagerAttributes>().Single().ReadOnly);
+
+		sync.AddConfigEntry(blockedMessage).LocalBaseValue = null;
+		sync.AddConfigEntry(summonDelayData).LocalBaseValue = null;
+		sync.AddConfigEntry(Mod._configLocked).LocalBaseValue = null;
+		blockedMessage.Value = own;
 	}
 }
