@@ -146,11 +146,11 @@ public class SummonHandling
 			
 			int summonDelay = summonDelays[prefab.name];
 
-			DateTime? now = DateTime.Now.ToUniversalTime();
-			long? lpTimestampBinary = thisLocationZDO.GetLong(timestampField);
-			DateTime? lastSummonTimestamp = DateTime.FromBinary(thisLocationZDO.GetLong(timestampField));
+			DateTime now = DateTime.Now.ToUniversalTime();
+			long lpTimestampBinary = thisLocationZDO.GetLong(timestampField);
+			DateTime lastSummonTimestamp = DateTime.FromBinary(lpTimestampBinary);
 
-			TimeSpan timeSinceLastSummon = (TimeSpan)(now - lastSummonTimestamp);
+			TimeSpan timeSinceLastSummon = now - lastSummonTimestamp;
 
 			// A stored value of 0 means this altar was never used. Because the test is strictly
 			// greater, a summon at exactly the delay is still blocked.
@@ -168,7 +168,7 @@ public class SummonHandling
 				// mins, 30 secs".
 				TimeSpan timeUntilSummonAllowed = summonDelaySpan - timeSinceLastSummon;
 				string localisedName = prefab.GetComponent<Character>().GetHoverName(); // get Localisation Key
-				String message = blockedMessage.Value.Replace("%n", Localization.instance.Localize(localisedName))
+				string message = blockedMessage.Value.Replace("%n", Localization.instance.Localize(localisedName))
 					.Replace("%t", TimeString(timeUntilSummonAllowed)); // Return Localised value of Key
 				Player.m_localPlayer.Message(MessageHud.MessageType.Center,
 					message);
