@@ -111,14 +111,14 @@ public class SummonHandling
 		{
 			__instance.m_nview.Register<ZDOID>("UpdateTimestamp", RPC_UpdateTimestamp);
 
-			ZDO nview = __instance.m_nview.GetZDO();
+			ZDO zdo = __instance.m_nview.GetZDO();
 
-			ZoneSystem.ZoneLocation location = ZoneSystem.instance.GetLocation(nview.GetInt("location"));
+			ZoneSystem.ZoneLocation location = ZoneSystem.instance.GetLocation(zdo.GetInt("location"));
 
 			// Only locations whose prefab holds an offering bowl are tracked for cooldowns.
 			if (location != null && location.m_prefab != null && location.m_prefab.GetComponentsInChildren<OfferingBowl>().Length > 0)
 			{
-				locationZDOs.Add(nview);
+				locationZDOs.Add(zdo);
 			}
 		}
 	}
